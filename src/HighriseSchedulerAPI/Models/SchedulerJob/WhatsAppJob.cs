@@ -285,11 +285,11 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                         content.Add(new StringContent(_PendingAlert.Ref_Id2.ToString()), "Ref_Id2");
                         content.Add(new StringContent(_PendingAlert.UserId.ToString()), "UserId");
                         content.Add(new StringContent(_PendingAlert.Alert_To.ToString()), "To_Number");
-                        // Template_Id 0 marks a free-form message. The type and text are sent
-                        // directly, and media fields are added only for image, video or document
-                        // types. A non-zero template sends just the identifiers plus any
-                        // attachment.
-                        if(_PendingAlert.Template_Id == 0)
+                        // WATemplate_Id 0 marks a free-form message. The type and text are sent
+                        // directly, media fields are added only for image, video or document
+                        // types, and coordinates only for location. A non-zero template sends
+                        // just the identifiers plus any attachment.
+                        if(_PendingAlert.WATemplate_Id == 0)
                         {
                             content.Add(new StringContent(_PendingAlert.Template_Type.ToString()), "TemplateType");
                             // Message is dereferenced here, so a null message throws and the alert
@@ -331,14 +331,15 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                                     content.Add(new StringContent(""), "Types[0].media_id");
                                 }
 
-                                if (type == "location")
-                                {
-                                    content.Add(new StringContent(_PendingAlert.Latitude.ToString()), "Latitude");
-                                    content.Add(new StringContent(_PendingAlert.Longitude.ToString()), "Longitude");
-                                    content.Add(new StringContent(_PendingAlert.LocationName.ToString()), "LocationName");
-                                    content.Add(new StringContent(_PendingAlert.Address), "Address");
-                                }
                                 content.Add(new StringContent(""), "Caption");
+                            }
+
+                            if (string.Equals(type, "location", StringComparison.OrdinalIgnoreCase))
+                            {
+                                content.Add(new StringContent(_PendingAlert.Latitude.ToString()), "Latitude");
+                                content.Add(new StringContent(_PendingAlert.Longitude.ToString()), "Longitude");
+                                content.Add(new StringContent(_PendingAlert.LocationName.ToString()), "LocationName");
+                                content.Add(new StringContent(_PendingAlert.Address), "Address");
                             }
                         }
                         else

@@ -1,0 +1,8 @@
+namespace HighriseWinSchedulerAPI.Models.Common
+{
+    public enum LogType
+    {
+        Info,
+        Exception
+    }
+}

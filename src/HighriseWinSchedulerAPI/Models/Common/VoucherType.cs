@@ -1,0 +1,13 @@
+namespace HighriseWinSchedulerAPI.Models.Common
+{
+    public enum VoucherType
+    {
+        ContractorRAPayment = 1,
+        ContractorAdvancePayment,
+        ContractorMobilsationAdvanceVoucher,
+        ContractorRetentionVoucher,
+        ServiceMobilsationAdvanceVoucher,
+        ProvisionalAccountsVoucher,
+        VendorAdjustments
+    }
+}
