@@ -89,13 +89,13 @@ namespace HighriseSchedulerAPI.Tests
         [Fact]
         public void WorkFlowExportToPDF_PicksEndpointAndFormulaByDocType()
         {
+            _services.Answer = (path, body) => (200, "{\"IsSuccess\":true,\"ClientMessage\":\"rendered\"}");
             PendingAlert alert = Alert(0, 4, "Pay slip");
             alert.DocType_Id = (int)DocType.PaySlip;
             alert.Ref_Id2 = 9001;
             new WhatsAppJob().WorkFlowExportToPDF(alert, "PaySlip_9001.pdf");
             alert.DocType_Id = (int)DocType.ContractorMobilsationAdvanceRecovery;
             alert.Ref_Id2 = 55;
-            _services.Answer = (path, body) => (200, "{\"IsSuccess\":true,\"ClientMessage\":\"rendered\"}");
 
             BaseResponse response = new WhatsAppJob().WorkFlowExportToPDF(alert, "Voucher_55.pdf");
 
