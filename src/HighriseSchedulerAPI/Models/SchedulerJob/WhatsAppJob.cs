@@ -661,7 +661,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                 };
                 string jsonData = JsonConvert.SerializeObject(crystalData);
                 LoggerAsync.GetInstance.LogAsync(LogType.Info, "------Email WorkFlowExportToPDF Crystal jsonData------- " + jsonData).ConfigureAwait(false);
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 var request = new HttpRequestMessage(HttpMethod.Post, API_URL)
                 {
                     Content = new StringContent(jsonData, System.Text.Encoding.UTF8, "application/json")
@@ -669,7 +669,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
 
                 // This blocks on the call. The status code is not checked, so an error body is
                 // deserialized the same way as a success body.
-                HttpResponseMessage response = client.SendAsync(request).Result;
+                using HttpResponseMessage response = client.SendAsync(request).Result;
                 string result = response.Content.ReadAsStringAsync().Result;
                 ioutBaseResponse = JsonConvert.DeserializeObject<BaseResponse>(result);
             }
@@ -697,13 +697,13 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
 
                 LoggerAsync.GetInstance.LogAsync(LogType.Info, "------Email WorkFlowExportToPDF Html jsonData------- " + jsonData).ConfigureAwait(false);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 var request = new HttpRequestMessage(HttpMethod.Post, API_URL)
                 {
                     Content = new StringContent(jsonData, System.Text.Encoding.UTF8, "application/json")
                 };
 
-                HttpResponseMessage response = client.SendAsync(request).Result;
+                using HttpResponseMessage response = client.SendAsync(request).Result;
                 string result = response.Content.ReadAsStringAsync().Result;
 
                 // A null result here comes from an empty or "null" body and is returned unchanged.
