@@ -21,7 +21,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
         /// </summary>
         public BaseResponse SendWhatsMessage(PendingAlert _PendingAlert)
         {
-            return SendWhatsMessageAsync1(_PendingAlert).ConfigureAwait(false).GetAwaiter().GetResult();
+            return SendWhatsMessageMultipartAsync(_PendingAlert).ConfigureAwait(false).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
         /// This is the multipart variant used by SendWhatsMessage. Only the first document entry is
         /// considered. The file is sent by path and by public link, not as uploaded bytes.
         /// </summary>
-        private async Task<BaseResponse> SendWhatsMessageAsync1(PendingAlert _PendingAlert)
+        private async Task<BaseResponse> SendWhatsMessageMultipartAsync(PendingAlert _PendingAlert)
         {
             BaseResponse _WhatsAppResponse = new BaseResponse();
             try
