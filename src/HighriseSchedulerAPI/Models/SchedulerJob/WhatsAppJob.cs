@@ -486,20 +486,20 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
         /// PdfFileName. It blocks on the HTTP call. A DocType not listed below leaves the formula
         /// and report name empty and moduleid 0, but the request is still posted.
         /// </summary>
-        public BaseResponse WorkFlowExportToPDF(PendingAlert emailEntity, string PdfFileName)
+        public BaseResponse WorkFlowExportToPDF(PendingAlert _PendingAlert, string PdfFileName)
         {
             BaseResponse _outBaseResponse = new BaseResponse();
             string RecordSelectionFormula = string.Empty;
             string ReportFileName = string.Empty;
             int moduleid = 0;
-            int DocTypeId = emailEntity.DocType_Id;
-            int iRefId2 = emailEntity.Ref_Id2;
-            int iRefId1 = emailEntity.Ref_Id1;
-            int iTokenId = emailEntity.Token_Id;
-            int GUID = emailEntity.GUID;
+            int DocTypeId = _PendingAlert.DocType_Id;
+            int iRefId2 = _PendingAlert.Ref_Id2;
+            int iRefId1 = _PendingAlert.Ref_Id1;
+            int iTokenId = _PendingAlert.Token_Id;
+            int GUID = _PendingAlert.GUID;
             // Sale and category documents are keyed by Display_SrNo, not Ref_Id2.
-            int iDisplaySrNo = Convert.ToInt32(emailEntity.Display_SrNo);
-            int HTMLPDF = emailEntity.WOHTMLPDF;
+            int iDisplaySrNo = Convert.ToInt32(_PendingAlert.Display_SrNo);
+            int HTMLPDF = _PendingAlert.WOHTMLPDF;
             int iEntityTypeId = 0, iEntityValue = 0, CVoucher_Type = 0;
 
             switch (DocTypeId)
@@ -644,7 +644,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             if (HTMLPDF == 0)
             {
                 // Base_URL is concatenated directly, so it must end with a slash.
-                API_URL = emailEntity.Base_URL + "HighriseReportingAPI/api/HIghrisePDF/WorkFlowExportToPDF";
+                API_URL = _PendingAlert.Base_URL + "HighriseReportingAPI/api/HIghrisePDF/WorkFlowExportToPDF";
                 // These log calls are not awaited, so they may complete after the request is sent.
                 LoggerAsync.GetInstance.LogAsync(LogType.Info, "------Email WorkFlowExportToPDF ReprotingUrl ------- " + API_URL).ConfigureAwait(false);
 
@@ -675,7 +675,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             }
             else
             {
-                API_URL = emailEntity.Base_URL + "HighriseReportingAPI/api/HTMLToPDF/GenerateHighriseCustomReport";
+                API_URL = _PendingAlert.Base_URL + "HighriseReportingAPI/api/HTMLToPDF/GenerateHighriseCustomReport";
                 LoggerAsync.GetInstance.LogAsync(LogType.Info, "------Email WorkFlowExportToPDF ReprotingUrl ------- " + API_URL).ConfigureAwait(false);
                 // The HTML branch sends empty UserName and HostName values and sets WorkFlow_Flag
                 // to 1.
