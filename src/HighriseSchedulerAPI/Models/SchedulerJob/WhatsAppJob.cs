@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Runtime;
 using System.Threading.Tasks;
 
 namespace HighriseSchedulerAPI.Models.SchedulerJob
@@ -190,12 +189,12 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             {
                 await LoggerAsync.GetInstance.LogAsync(
                     LogType.Exception,
-                    $"✗ EXCEPTION for client {_PendingAlert.GUID}: {ex.ToString()}");
+                    $"✗ EXCEPTION for client {_PendingAlert.GUID}: {ex}");
 
                 // This runs on the instance created at the top unless the deserialize above
                 // already replaced it.
                 _WhatsAppResponse.IsSuccess = false;
-                _WhatsAppResponse.ClientMessage = ex.Message.ToString();
+                _WhatsAppResponse.ClientMessage = ex.Message;
             }
             return _WhatsAppResponse;
         }
@@ -488,7 +487,6 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
         /// </summary>
         public BaseResponse WorkFlowExportToPDF(PendingAlert _PendingAlert, string PdfFileName)
         {
-            BaseResponse _outBaseResponse = new BaseResponse();
             string RecordSelectionFormula = string.Empty;
             string ReportFileName = string.Empty;
             int moduleid = 0;
@@ -655,7 +653,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                     { "ModuleId", moduleid },
                     { "GUID", GUID },
                     { "ReportFileName", ReportFileName },
-                    { "RecordSelectionFormula", RecordSelectionFormula.ToString() },
+                    { "RecordSelectionFormula", RecordSelectionFormula },
                     { "PdfFileName", PdfFileName },
                     { "DocTypeId", DocTypeId }
                 };
